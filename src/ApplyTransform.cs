@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ApplyTransform : MonoBehaviour {
+
+	void Start () {
+        transform.SetParent(null, true);
+	}
+}
