@@ -18,6 +18,8 @@ public static class Program
 
 	public static void Main()
 	{
+		// A fresh engine with its fixed random seed, so that the same commands replay the same match.
+		Engine.Reset();
 		Console.Write(Start());
 		for (string line; !Application.quitting && (line = Console.ReadLine()) != null;) Console.Write(Do(line));
 	}

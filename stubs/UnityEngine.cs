@@ -248,8 +248,7 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			frame++;
-			Time.time += FrameTime;
-			Time.unscaledTime += FrameTime;
+			Time.time = Time.unscaledTime = (float)(frame / 60.0);
 			Action[] now = later.ToArray();
 			later.Clear();
 			foreach (MonoBehaviour b in Live<MonoBehaviour>())
