@@ -26,19 +26,22 @@ public class MenuTests : GameTest
 		Assert.Equal("verified two", Menu.ST.textVerified.text);
 		Assert.True(Menu.ST.textVerified.gameObject.activeSelf);
 		Assert.False(Menu.ST.inputNickname.gameObject.activeSelf);
-		Do("click Clear");
+		Do("click Clear", "wait 2");
 		Assert.True(Menu.ST.inputNickname.gameObject.activeSelf);
 		Assert.Equal("", Menu.ST.inputNickname.text);
 		Do("click Play");
 		Assert.Matches(@"^Berry\d{4}$", Menu.playerName);
 		Assert.StartsWith(Menu.playerName + "\n0\n", Saved);
+		Login.ST.SubmitScore();
+		Do("click Reload", "wait 0.1");
+		Assert.Equal($"<color=yellow>1º {Menu.playerName} 0\n</color>", Menu.ST.textLeaderboard.text);
 	}
 
 	[Fact]
-	public void LeaderboardShowsTheOwnRowWithTheSubmittedScore()
+	public void LeaderboardShowsTheNewAccountWithTheSubmittedScore()
 	{
 		Start();
-		Do("type Zed", "wait 2", "click Reload");
+		Do("type Zed", "click Play", "wait 2", "click Reload");
 		Assert.Equal(". carregando .", Menu.ST.textLeaderboard.text);
 		Host();
 		Do("kill Zed", "key P", "wait 9", "click Rematch", "wait 1");
@@ -46,12 +49,16 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
-	public void JoinsTheOnlyValidSession()
+	public void JoinsOnlyAValidSession()
 	{
 		Start();
-		Do("wait 0.1", "session 1 2 open", "session 1 1 closed", "session 4 1 open", "session 2 1 open");
-		Assert.Equal("PLAYERS ONLINE: <color=#35A441>8</color>", Menu.ST.textOnlineCounter.text);
+		Do("wait 0.1", "session 1 2 open", "session 1 1 closed", "session 4 1 open");
+		Assert.Equal("PLAYERS ONLINE: <color=#35A441>6</color>", Menu.ST.textOnlineCounter.text);
+		Menu menu = Menu.ST;
 		Do("click Play", "wait 1");
+		Assert.Same(menu, Menu.ST);
+		Assert.Equal("Pre Game", Engine.scene);
+		Do("session 2 1 open", "wait 1");
 		Assert.Equal("Game", Engine.scene);
 		Assert.Equal(3, BoltNetwork.SessionList.Values.Single(s => s.HostName == "host-4").ConnectionsCurrent);
 	}
