@@ -27,7 +27,10 @@ namespace UnityEngine
 
 		public static T[] FindObjectsOfType<T>() where T : Object => Engine.Live<T>().ToArray();
 
-		public static void Destroy(Object obj) => Engine.destroyQueue.Add(obj);
+		public static void Destroy(Object obj)
+		{
+			if (obj != null) Engine.destroyQueue.Add(obj);
+		}
 		public static void DestroyImmediate(Object obj) => Engine.Kill(obj);
 		public static void DontDestroyOnLoad(Object target) => Engine.Root(target as GameObject ?? (target as Component).gameObject).kept = true;
 	}
@@ -208,7 +211,7 @@ namespace UnityEngine
 	/// </summary>
 	public static class Engine
 	{
-		public const float FrameTime = 1f / 60f;
+		public const double FrameTime = 1.0 / 60.0;
 		public static int frame { get; private set; }
 		public static string scene { get; private set; }
 		public static int sceneFrame { get; private set; }
@@ -242,13 +245,13 @@ namespace UnityEngine
 
 		public static void Run(float seconds)
 		{
-			for (int i = Mathf.RoundToInt(seconds / FrameTime); i > 0; i--) Frame();
+			for (long i = (long)Math.Round(seconds / FrameTime); i > 0; i--) Frame();
 		}
 
 		public static void Frame()
 		{
 			frame++;
-			Time.time = Time.unscaledTime = (float)(frame / 60.0);
+			Time.time = Time.unscaledTime = (float)(frame * FrameTime);
 			Action[] now = later.ToArray();
 			later.Clear();
 			foreach (MonoBehaviour b in Live<MonoBehaviour>())
@@ -360,12 +363,13 @@ namespace UnityEngine
 				c.gameObject.components.Remove(c);
 				return;
 			}
+			var root = (GameObject)o;
 			var all = new List<GameObject>();
-			Collect((GameObject)o, all);
+			Collect(root, all);
 			foreach (GameObject g in all)
 				foreach (MonoBehaviour b in g.components.OfType<MonoBehaviour>())
 					if (b.awake) b.Send("OnDestroy");
-			((GameObject)o).transform.parent?.children.Remove(((GameObject)o).transform);
+			root.transform.parent?.children.Remove(root.transform);
 			foreach (GameObject g in all)
 			{
 				g.destroyed = true;
@@ -433,7 +437,7 @@ namespace UnityEngine
 	{
 		public static float time { get; internal set; }
 		public static float unscaledTime { get; internal set; }
-		public static float deltaTime => Engine.FrameTime;
+		public static float deltaTime => (float)Engine.FrameTime;
 	}
 
 	public enum KeyCode { Escape, P, F12, Alpha1, Alpha2, Alpha3 }

@@ -78,6 +78,15 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
+	public void F12HostsAtOnce()
+	{
+		Start();
+		Do("click Play", "wait 0.1", "key F12", "wait 0.1");
+		Assert.True(BoltNetwork.IsServer);
+		Assert.Equal("Game", Engine.scene);
+	}
+
+	[Fact]
 	public void RefusedOrFailedConnectionsReturnToTheMenuSearchingAndSkipTriedHosts()
 	{
 		const string refused = "Conexão recusada, buscando outra partida.";
