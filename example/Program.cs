@@ -86,27 +86,24 @@ public static class Program
 		return Report();
 	}
 
-	// Calls the handler that the scene's button would.
+	// The handler that each scene's button calls, and the behaviour that holds it.
+	static readonly Dictionary<string, (Func<MonoBehaviour> owner, Action click)> buttons = new Dictionary<string, (Func<MonoBehaviour>, Action)>
+	{
+		["Play"] = (() => Menu.ST, () => Menu.ST.PlayClicked()),
+		["Clear"] = (() => Menu.ST, () => Menu.ST.ClearName()),
+		["Reload"] = (() => Menu.ST, () => Menu.ST.ReloadLeaderboard()),
+		["Facebook"] = (() => Menu.ST, () => Menu.ST.FacebookClicked()),
+		["Close"] = (() => Menu.ST, () => Menu.ST.CloseClick()),
+		["Quit"] = (() => GameHUD.ST, () => GameHUD.ST.QuitClicked()),
+		["Rematch"] = (() => GameController.ST?.postGame, () => GameController.ST.postGame.CloseClicked(true)),
+		["Leave"] = (() => GameController.ST?.postGame, () => GameController.ST.postGame.CloseClicked(false))
+	};
+
 	static string Click(string button)
 	{
-		MonoBehaviour owner = button switch
-		{
-			"Play" or "Clear" or "Reload" or "Facebook" or "Close" => Menu.ST,
-			"Quit" => GameHUD.ST,
-			"Rematch" or "Leave" => GameController.ST?.postGame,
-			_ => null
-		};
+		MonoBehaviour owner = buttons.TryGetValue(button, out var b) ? b.owner() : null;
 		if (owner == null || !owner.gameObject.activeInHierarchy) return "no button " + button + " here\n";
-		switch (button)
-		{
-			case "Play": Menu.ST.PlayClicked(); break;
-			case "Clear": Menu.ST.ClearName(); break;
-			case "Reload": Menu.ST.ReloadLeaderboard(); break;
-			case "Facebook": Menu.ST.FacebookClicked(); break;
-			case "Close": Menu.ST.CloseClick(); break;
-			case "Quit": GameHUD.ST.QuitClicked(); break;
-			default: GameController.ST.postGame.CloseClicked(button == "Rematch"); break;
-		}
+		b.click();
 		return null;
 	}
 

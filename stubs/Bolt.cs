@@ -280,32 +280,36 @@ public static class BoltNetwork
 	{
 		generation++;
 		if (!IsRunning && !starting) return;
-		starting = false;
 		var callbacks = new List<Action>();
 		Raise(l => l.BoltShutdownBegin(callbacks.Add));
 		foreach (BoltEntity e in entities) Object.Destroy(e.gameObject);
-		entities.Clear();
 		Object.Destroy(globals);
-		IsRunning = false;
+		if (own != null) sessions.Remove(own.Id);
+		Stop();
+		foreach (Action c in callbacks) c();
+	}
+
+	static void Stop()
+	{
+		IsRunning = starting = false;
 		Server = null;
 		connections.Clear();
-		if (own != null) sessions.Remove(own.Id);
+		entities.Clear();
 		own = connecting = null;
 		sceneLoading = null;
-		foreach (Action c in callbacks) c();
 	}
 
 	/// <summary>The connection arrives on the next frame; a session gone by then fails, a closed or full one refuses.</summary>
 	public static void Connect(UdpSession session)
 	{
-		connecting = session as PhotonSession;
+		var s = (PhotonSession)session;
+		connecting = s;
 		Raise(l => l.ConnectAttempt(endPoint, null));
 		int gen = generation;
 		Engine.Later(() =>
 		{
 			if (gen != generation) return;
 			connecting = null;
-			var s = (PhotonSession)session;
 			if (!sessions.ContainsKey(s.Id)) Raise(l => l.ConnectFailed(endPoint, null));
 			else if (!s.IsOpen || s.ConnectionsCurrent >= 4) Raise(l => l.ConnectRefused(endPoint, null));
 			else
@@ -373,13 +377,8 @@ public static class BoltNetwork
 	static void Reset()
 	{
 		generation++;
-		IsRunning = starting = false;
+		Stop();
 		sessions.Clear();
-		connections.Clear();
-		entities.Clear();
-		Server = null;
-		own = connecting = null;
-		sceneLoading = null;
 		lastConnectionId = 0;
 		BoltCloud.sent.Clear();
 	}
