@@ -19,7 +19,7 @@ public class ArenaHeightMap : MonoBehaviour {
 
     public static float GetHeight(Vector2 position, out bool pit) {
         float h = ST.heightMap.GetPixelBilinear((position.x + ST.sizeRange) / (ST.sizeRange * 2f), (position.y + ST.sizeRange) / (ST.sizeRange * 2f)).a * ST.heightRange + ST.heightOffset - ST.heightRange / 2f;
-        pit = h < ST.pitHeight;
+        pit = h > ST.pitHeight;
         return h;
     }
 

@@ -38,7 +38,7 @@ public class GameController : MonoBehaviour {
         if (gameRunning) yield return new WaitForSeconds(1f);
         Vector2 pos = Vector2.zero;
         float radius = 5f;
-        while (pos == Vector2.zero || radius < 0.2f) {
+        while (pos == Vector2.zero && radius >= 0.2f) {
             pos = new Vector2(UnityEngine.Random.Range(spawnBounds.min.x, spawnBounds.max.x), UnityEngine.Random.Range(spawnBounds.min.y, spawnBounds.max.y));
             if (Physics2D.OverlapCircle(pos, radius) != null) {
                 pos = Vector2.zero;

@@ -36,7 +36,7 @@ public class Login : MonoBehaviour {
             if (result.NewlyCreated) UpdateName();
         }, (error) =>
         {
-            
+            StartCoroutine(LoginAfterDelay());
         });
     }
 

@@ -245,6 +245,7 @@ public class Menu : GlobalEventListener {
                 timerRoutine = null;
             }
             blackList.Add(matchToJoin.HostName);
+            readyToPlay = false;
             BoltNetwork.Connect(matchToJoin);
         }
         if (playersOnline > 0)

@@ -267,11 +267,12 @@ public class Player : EntityBehaviour<IPlayerState>
 		if (state.PlayerStunned) AddDash(dsh);
 		else PerformDash(dsh);
 		// A pending attack dash would overwrite the knockback with its next step, so it is
-		// cancelled.
+		// cancelled, and with it the melee lunge's immunity to pellets.
 		if (routineAttackDash != null)
 		{
 			StopCoroutine(routineAttackDash);
 			routineAttackDash = null;
+			immuneToRanged = false;
 		}
 		state.AttackTarget = myRb.position + dir * 5f;
 		state.PlayerStunned = true;

@@ -59,7 +59,7 @@ public class PostGame : MonoBehaviour
 			yield return null;
 		}
 
-		yield return new WaitForSeconds(5f);
+		yield return new WaitForSecondsRealtime(5f);
 		BoltNetwork.ShutdownImmediate();
 	}
 

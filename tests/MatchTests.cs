@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using TMPro;
 using UdpKit.platform.photon;
 using UnityEngine;
@@ -76,6 +77,22 @@ public class MatchTests : GameTest
 	}
 
 	[Fact]
+	public void AHitDuringTheMeleeLungeEndsItsImmunityToPellets()
+	{
+		Hosted();
+		Enemy(1f, 0f);
+		Do("key Alpha3", "wait 0.6", "fire");
+		Vector2 me = Me.transform.position;
+		Do(FormattableString.Invariant($"attack 0 {me.x} {me.y}"));
+		Until(() => Me.state.PlayerStunned, 0.5f);
+		Until(() => !Me.state.PlayerStunned, 3f);
+		float resistance = Me.state.PlayerResistance;
+		me = Me.transform.position;
+		Do(FormattableString.Invariant($"attack 2 {me.x} {me.y}"));
+		Until(() => Me.state.PlayerResistance < resistance, 2f);
+	}
+
+	[Fact]
 	public void KnockedOffTheArenaCreditsTheAttackerAndRespawns()
 	{
 		Hosted();
@@ -86,6 +103,17 @@ public class MatchTests : GameTest
 		Until(() => BoltCloud.sent.OfType<PlayerKill>().Any(), 2f);
 		Assert.Equal("Rival", BoltCloud.sent.OfType<PlayerKill>().Single().Name);
 		Until(() => Me != null && Me != knocked, 6f);
+	}
+
+	[Fact]
+	public void RespawnsAtTheCentreWhenTheSpawnAreaIsFull()
+	{
+		Hosted();
+		new GameObject("Crowd").AddComponent<CircleCollider2D>().radius = 20f;
+		Player fallen = Me;
+		Me.transform.position = new Vector3(12f, 0f, 0f);
+		Assert.True(Task.Run(() => Until(() => Me != null && Me != fallen, 6f)).Wait(20000), "the spawn search hangs");
+		Assert.Equal(Vector2.zero, (Vector2)Me.transform.position);
 	}
 
 	[Fact]

@@ -62,6 +62,10 @@ public class SceneTests : GameTest
 		Assert.False(game.GetSetting<AmbientOcclusion>().enabled.value);
 		Assert.Equal(-1f, ArenaHeightMap.GetHeight(new Vector2(0f, 0f)), 3);
 		Assert.Equal(6f, ArenaHeightMap.GetHeight(new Vector2(12f, -3f)), 3);
+		ArenaHeightMap.GetHeight(new Vector2(0f, 0f), out bool pit);
+		Assert.False(pit);
+		ArenaHeightMap.GetHeight(new Vector2(12f, -3f), out pit);
+		Assert.True(pit);
 
 		Material water = Object.FindObjectsOfType<TextureScroller>()[0].GetComponent<MeshRenderer>().material;
 		Vector2 offset = water.mainTextureOffset;

@@ -194,7 +194,7 @@ namespace AlroZo
             newVolume = 1f;
 
             // SFX
-            float fix = newVolume / volumeSFX;
+            float fix = volumeSFX > 0f ? newVolume / volumeSFX : 1f;
             // This must come after fix is computed, because fix divides by the old setting. SFX
             // has no stored base volume, so live volumes are rescaled by the new/old ratio. With
             // old 0.5 and new 1, fix is 2 and a source at 0.4 becomes 0.8.
