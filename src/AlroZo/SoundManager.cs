@@ -162,16 +162,12 @@ namespace AlroZo
 
         public void StopAllSFX()
         {
-            int loop = maxSimultaneousSFX;
-
-            for (int i = 0, l = loop; i < l; i++)
+            for (int i = 0, l = maxSimultaneousSFX; i < l; i++)
             {
                 staticSources[i].Stop();
             }
 
-            loop = maxPositionalSFX;
-
-            for (int i = 0, l = loop; i < l; i++)
+            for (int i = 0, l = maxPositionalSFX; i < l; i++)
             {
                 positionalSources[i].Stop();
             }
