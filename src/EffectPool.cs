@@ -58,15 +58,15 @@ public class EffectPool : MonoBehaviour {
         GameObject effect = GetEffect(id, duration);
         effect.transform.position = position;
         effect.transform.rotation = rotation;
-        effect.transform.localScale = new Vector3(1f, 1f, 1f);
+        effect.transform.localScale = Vector3.one;
         return effect;
     }
 
     public GameObject PlaceEffect(int id, Vector3 position, float duration = 0f) {     
         GameObject effect = GetEffect(id, duration);
         effect.transform.position = position;
-        effect.transform.rotation = new Quaternion(0f, 0f, 0f, 1f);
-        effect.transform.localScale = new Vector3(1f, 1f, 1f);
+        effect.transform.rotation = Quaternion.identity;
+        effect.transform.localScale = Vector3.one;
         return effect;
     }
 

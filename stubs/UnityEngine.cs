@@ -88,7 +88,7 @@ namespace UnityEngine
 		internal List<Transform> children = new List<Transform>();
 		public Vector3 localPosition;
 		public Quaternion localRotation = Quaternion.identity;
-		public Vector3 localScale = new Vector3(1f, 1f, 1f);
+		public Vector3 localScale = Vector3.one;
 
 		public Transform parent { get; private set; }
 
