@@ -364,8 +364,8 @@ public class Player : EntityBehaviour<IPlayerState>
 				{
 					// Casts over the distance a pellet covers this frame so fast pellets do not
 					// pass through targets.
-					Vector2 ebm = bdir[i] * BoltNetwork.FrameDeltaTime;
-					int count = Physics2D.CircleCastNonAlloc(bpos[i], 0.15f, bdir[i].normalized, hitsCache, ebm.magnitude);
+					Vector2 step = bdir[i] * BoltNetwork.FrameDeltaTime;
+					int count = Physics2D.CircleCastNonAlloc(bpos[i], 0.15f, bdir[i].normalized, hitsCache, step.magnitude);
 					for (int t = 0; t < count; t++)
 					{
 						if (hitsCache[t].collider.gameObject == GameController.myPlayer.gameObject && !GameController.myPlayer.immuneToRanged)
@@ -379,7 +379,7 @@ public class Player : EntityBehaviour<IPlayerState>
 					// Any hit, player or not, stops the pellet; a zero direction marks it spent.
 					if (count == 0)
 					{
-						bpos[i] += ebm;
+						bpos[i] += step;
 					}
 					else
 					{
@@ -808,7 +808,7 @@ public class Player : EntityBehaviour<IPlayerState>
 		h = (lastHeight + h) / 2f;
 		lastHeight = h;
 
-		myHolder.transform.localPosition = new Vector3(0, 0,
+		myHolder.localPosition = new Vector3(0, 0,
 			h
 		);
 
