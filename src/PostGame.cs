@@ -76,29 +76,29 @@ public class PostGame : MonoBehaviour
 		// Ties keep the earlier player, the local one first.
 		for (int i = 0; players.Count > 0; i++)
 		{
-			int hi = -1;
-			int hii = 0;
+			int highScore = -1;
+			int highest = 0;
 			for (int t = 0; t < players.Count; t++)
 			{
-				if (players[t].state.PlayerScore > hi)
+				if (players[t].state.PlayerScore > highScore)
 				{
-					hii = t;
-					hi = players[t].state.PlayerScore;
+					highest = t;
+					highScore = players[t].state.PlayerScore;
 				}
 			}
-			lbEntries[i].name.SetText(players[hii].state.PlayerName);
-			lbEntries[i].score.SetText(players[hii].state.PlayerScore.ToString());
-			Color c = GameController.myPlayer.playerColors[players[hii].state.PlayerColor].color;
+			lbEntries[i].name.SetText(players[highest].state.PlayerName);
+			lbEntries[i].score.SetText(players[highest].state.PlayerScore.ToString());
+			Color c = GameController.myPlayer.playerColors[players[highest].state.PlayerColor].color;
 			lbEntries[i].name.color = c;
 			lbEntries[i].score.color = c;
-			string vName = Menu.VerifyName(players[hii].state.PlayerName);
+			string vName = Menu.VerifyName(players[highest].state.PlayerName);
 			if (!string.IsNullOrEmpty(vName))
 			{
 				lbEntries[i].name.SetText(vName);
 				lbEntries[i].name.color = lbEntries[i].score.color = Color.white;
 				lbEntries[i].name.fontStyle = FontStyles.Bold | FontStyles.Italic | FontStyles.UpperCase;
 			}
-			players.RemoveAt(hii);
+			players.RemoveAt(highest);
 		}
 	}
 
